@@ -49,7 +49,7 @@ namespace CustomAction
             xmlDoc.Save(dir +"Web.config");
 
             stateSaver.Add("desShortCut",desP +"\\盘古通用报名系统.url");
-            using(StreamWriter sw=new StreamWriter((string)desP + "\\盘古通用报名系统.url"))
+            using(StreamWriter sw=new StreamWriter(desP + "\\盘古通用报名系统.url"))
             {   
                 string str="URL=http://localhost/"+ webdir +"/login.aspx" ;      
                 sw.WriteLine("[InternetShortcut]");
@@ -63,7 +63,7 @@ namespace CustomAction
 
             stateSaver.Add("HelpLink",desP +"\\盘古通用报名系统帮助.url");
 
-            using(StreamWriter sw=new StreamWriter((string)desP + "\\盘古通用报名系统帮助.url"))
+            using(StreamWriter sw=new StreamWriter(desP + "\\盘古通用报名系统帮助.url"))
             {   
                 string str="URL=http://localhost/"+ webdir +"/help.html" ;      
                 sw.WriteLine("[InternetShortcut]");
