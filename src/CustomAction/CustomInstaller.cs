@@ -32,17 +32,17 @@ namespace CustomAction
             stateSaver.Add("PF",System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
             XmlDocument xmlDoc=new XmlDocument();
             xmlDoc.Load(dir +"Web.config");
-            XmlNode node=xmlDoc.SelectSingleNode("configuration/MicrosoftWebControls/add[@key='CommonFiles']");
-            XmlNode node1=xmlDoc.SelectSingleNode("configuration/appSettings/add[@key='JMAIL']");
-            if (node!= null)
+            XmlNode treeViewNode=xmlDoc.SelectSingleNode("configuration/MicrosoftWebControls/add[@key='CommonFiles']");
+            XmlNode smtpNode=xmlDoc.SelectSingleNode("configuration/appSettings/add[@key='JMAIL']");
+            if (treeViewNode!= null)
             {
-                node.Attributes["value"].Value="/"+webdir+"/treepath/";
+                treeViewNode.Attributes["value"].Value="/"+webdir+"/treepath/";
             }
             else
                 throw new InstallException("web.config文件缺少TreeView的配置信息");
-            if (node1!= null)
+            if (smtpNode!= null)
             {
-                node1.Attributes["value"].Value="SMTPSERVER="+smtpServer+";PORT="+port+";UID="+userId+";PWD="+password;
+                smtpNode.Attributes["value"].Value="SMTPSERVER="+smtpServer+";PORT="+port+";UID="+userId+";PWD="+password;
             }
             else
                 throw new InstallException("web.config文件缺少SMTP的配置信息");
@@ -148,9 +148,9 @@ namespace CustomAction
         #endregion
         private void OpenWin()
         {
-            string targetDir=Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            string programFilesDir=Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             Process p=new Process();
-            p.StartInfo.FileName=targetDir+"\\Internet Explorer\\IEXPLORE.exe";
+            p.StartInfo.FileName=programFilesDir+"\\Internet Explorer\\IEXPLORE.exe";
             string target=Context.Parameters["target"];
             p.StartInfo.Arguments=target+"help.html";
             p.StartInfo.WindowStyle=ProcessWindowStyle.Maximized;
